@@ -24,12 +24,12 @@ namespace GifMaker
             byte[] decompressedBytes = new byte[origSize];
             RLE.DecompressRGB(compressedBytes, decompressedBytes);
             MagickImage tmp = new(decompressedBytes, settings);
-            tmp.AnimationDelay = delay;
+            tmp.AnimationDelay = (uint)delay;
             tmp.GifDisposeMethod = GifDisposeMethod.Previous;
 
             tmp.Flip();
             if (scale != 1.0)
-                tmp.AdaptiveResize((int)((float)tmp.Width * scale), 0);
+                tmp.AdaptiveResize((uint)((float)tmp.Width * scale), 0);
             tmp.Quantize(new QuantizeSettings { Colors = 128 });
             // Assigned last, so the slot stays null until the frame is fully processed; Main waits
             // on that.

@@ -24,8 +24,8 @@ namespace GifMaker
             MagickImage[] images = new MagickImage[metadata.Frames.Length];
             MagickReadSettings settings = new()
             {
-                Width = metadata.Width,
-                Height = metadata.Height,
+                Width = (uint)metadata.Width,
+                Height = (uint)metadata.Height,
                 Format = MagickFormat.Rgb
             };
 
