@@ -18,8 +18,9 @@ namespace GifMaker
             }
             GifMetadata? metadata = JsonSerializer.Deserialize(File.ReadAllText(path + ".meta"), SourceGenerationContext.Default.GifMetadata);
 
-            // The GIF delay is in hundredths of a second, with integer division: 25 FPS gives 4.
-            int delay = 100 / metadata?.FPS ?? 20;
+            // The GIF delay is in hundredths of a second, with integer division: 25 FPS gives 4. A
+            // missing or zero FPS falls back to 20.
+            int delay = metadata?.FPS > 0 ? 100 / metadata.FPS : 20;
 
             MagickImage[] images = new MagickImage[metadata.Frames.Length];
             MagickReadSettings settings = new()
@@ -37,7 +38,7 @@ namespace GifMaker
                 {
                     GifMetadata.FrameData frame = metadata.Frames[i];
                     byte[] compressedData = new byte[frame.FrameCompressedSize];
-                    dataReader.Read(compressedData, 0, frame.FrameCompressedSize);
+                    dataReader.ReadExactly(compressedData, 0, frame.FrameCompressedSize);
                     ImageProcessor imageProcessor = new(ref images, i, compressedData, frame.FrameOrigSize, settings, delay, metadata.Scale);
                     ThreadPool.QueueUserWorkItem(imageProcessor.DownScaleImage);
 

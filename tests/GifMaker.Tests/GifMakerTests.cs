@@ -29,8 +29,10 @@ namespace GifMaker.Tests
             return Path.Combine(folder, "clip.gif");
         }
 
-        [Fact]
-        public void MakesAnimatedGifAndDeletesInputs()
+        [Theory]
+        [InlineData(25, 4u)]
+        [InlineData(0, 20u)] // A zero FPS falls back to a delay of 20.
+        public void MakesAnimatedGifAndDeletesInputs(int fps, uint delay)
         {
             string path = NewTempPath();
             byte[][] colours = { new byte[] { 255, 0, 0 }, new byte[] { 0, 255, 0 }, new byte[] { 0, 0, 255 } };
@@ -46,7 +48,7 @@ namespace GifMaker.Tests
             int origSize = Width * Height * 3;
             File.WriteAllText(path + ".meta",
                 "{\"Frames\":[" + string.Join(",", colours.Select(_ => $"{{\"FrameCompressedSize\":8,\"FrameOrigSize\":{origSize}}}")) +
-                $"],\"Width\":{Width},\"Height\":{Height},\"FPS\":25,\"Scale\":2}}");
+                $"],\"Width\":{Width},\"Height\":{Height},\"FPS\":{fps},\"Scale\":2}}");
 
             (int exitCode, _) = RunGifMaker(path);
 
@@ -55,7 +57,7 @@ namespace GifMaker.Tests
             Assert.Equal(MagickFormat.Gif, gif[0].Format);
             Assert.Equal(colours.Length, gif.Count);
             Assert.Equal(2u * Width, gif[0].Width);
-            Assert.All(gif, frame => Assert.Equal(4u, frame.AnimationDelay));
+            Assert.All(gif, frame => Assert.Equal(delay, frame.AnimationDelay));
             // Flipped: the data's first row (white) is the bottom row of the GIF.
             using IPixelCollection<byte> pixels = gif[0].GetPixels();
             Assert.Equal(MagickColors.White, pixels.GetPixel(0, (int)gif[0].Height - 1).ToColor());
