@@ -29,7 +29,7 @@ namespace GifMaker
 
             tmp.Flip();
             if (scale != 1.0)
-                tmp.AdaptiveResize((uint)((float)tmp.Width * scale), 0);
+                tmp.AdaptiveResize((uint)(tmp.Width * scale), 0);
             tmp.Quantize(new QuantizeSettings { Colors = 128 });
             // Assigned last, so the slot stays null until the frame is fully processed; Main waits
             // on that.
