@@ -1,6 +1,3 @@
-using Gifmaker;
-using System.Text.Json;
-
 namespace GifMaker
 {
     internal class RLE
