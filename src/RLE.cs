@@ -10,13 +10,13 @@ namespace GifMaker
         {
             unsafe
             {
-                fixed(byte* percompressed = compressed)
-                fixed(byte* perdecompressed = decompressed)
+                fixed(byte* compressedStart = compressed)
+                fixed(byte* decompressedStart = decompressed)
                 {
-                    byte* compressionPointer = percompressed;
-                    byte* decompressionPointer = perdecompressed;
-                    byte* compressionLimit = percompressed + compressed.Length;
-                    byte* decompressionLimit = perdecompressed + decompressed.Length;
+                    byte* compressionPointer = compressedStart;
+                    byte* decompressionPointer = decompressedStart;
+                    byte* compressionLimit = compressedStart + compressed.Length;
+                    byte* decompressionLimit = decompressedStart + decompressed.Length;
                     // A trailing record shorter than 4 bytes is ignored.
                     while (compressionPointer + 3 < compressionLimit && decompressionPointer < decompressionLimit)
                     {
